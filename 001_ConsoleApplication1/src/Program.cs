@@ -11,7 +11,7 @@ namespace ConsoleApplication1
 
         static void Main(string[] args)
         {
-            var files = Directory.GetFiles(@"D:\CD\HARRY_POTTER\POTTER", "STORY*.IMG");
+            var files = Directory.GetFiles(args.Length > 0 ? args[0] : @"D:\CD\HARRY_POTTER\POTTER", "STORY*.IMG");
             for (int i = 0; i < files.Length; i++)
             {
                 var outFile = files[i];

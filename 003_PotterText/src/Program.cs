@@ -7,9 +7,10 @@ namespace PotterText
     {
         private static void Main(string[] args)
         {
-            using (var fs = File.OpenRead(@"C:\Downloads\ENGLISH.BIN"))
+            var inFile = args.Length > 0 ? args[0] : @"C:\Downloads\ENGLISH.BIN";
+            using (var fs = File.OpenRead(inFile))
             using (var br = new BinaryReader(fs))
-            using (var sw = File.CreateText(@"C:\Downloads\ENGLISH.txt"))
+            using (var sw = File.CreateText(Path.ChangeExtension(inFile, "txt")))
             {
                 // Skips a leading 32-bit header value; each entry is a byte length then that many
                 // bytes.

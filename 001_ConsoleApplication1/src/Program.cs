@@ -14,9 +14,9 @@ namespace ConsoleApplication1
             var files = Directory.GetFiles(args.Length > 0 ? args[0] : @"D:\CD\HARRY_POTTER\POTTER", "STORY*.IMG");
             for (int i = 0; i < files.Length; i++)
             {
-                var outFile = files[i];
+                var inFile = files[i];
                 using (var bmp = new Bitmap(width, height, PixelFormat.Format8bppIndexed))
-                using (var file = File.OpenRead(outFile))
+                using (var file = File.OpenRead(inFile))
                 using (var reader = new BinaryReader(file))
                 {
                     var palette = bmp.Palette;
@@ -41,7 +41,7 @@ namespace ConsoleApplication1
                     Marshal.Copy(reader.ReadBytes(122880), 0, out8.Scan0, 122880);
                     bmp.UnlockBits(out8);
 
-                    bmp.Save(Path.ChangeExtension(outFile, "PNG"));
+                    bmp.Save(Path.ChangeExtension(inFile, "PNG"));
                 }
             }
         }

@@ -23,13 +23,13 @@ namespace ConsoleApplication1
                     for (int c = 0; c < 256; ++c)
                     {
                         var in555 = reader.ReadUInt16();
-                        int r5 = ((in555 >> 10) & 31), g5 = ((in555 >> 5) & 31), b5 = (in555 & 31);
+                        int r5 = (in555 & 31), g5 = ((in555 >> 5) & 31), b5 = ((in555 >> 10) & 31);
                         // This widens 5 bits to 8 by repeating the top bits in the low ones, so 31
                         // becomes 248 | 7 = 255 and 0 stays 0.
                         int r = (r5 << 3) | (r5 >> 2);
                         int g = (g5 << 3) | (g5 >> 2);
                         int b = (b5 << 3) | (b5 >> 2);
-                        palette.Entries[c] = Color.FromArgb(b, g, r);
+                        palette.Entries[c] = Color.FromArgb(r, g, b);
                     }
                     // The Palette getter returns a copy, so edits take effect only when it is
                     // assigned back.

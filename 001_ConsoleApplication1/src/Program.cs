@@ -36,9 +36,9 @@ namespace ConsoleApplication1
                     bmp.Palette = palette;
 
                     var out8 = bmp.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format8bppIndexed);
-                    // 122880 is 512 × 240. The copy ignores the stride, which works only because
-                    // 512 is a multiple of 4, so each row has no padding.
-                    Marshal.Copy(reader.ReadBytes(122880), 0, out8.Scan0, 122880);
+                    // The copy ignores the stride, which works only because 512 is a multiple of
+                    // 4, so each row has no padding.
+                    Marshal.Copy(reader.ReadBytes(width * height), 0, out8.Scan0, width * height);
                     bmp.UnlockBits(out8);
 
                     bmp.Save(Path.ChangeExtension(inFile, "PNG"));

@@ -55,7 +55,7 @@ namespace PotterWADText
                     // file start.
                     fs.Seek(FilePosition + offsets[i], SeekOrigin.Begin);
 
-                    char[] temp = reader.ReadString2().ToCharArray();
+                    char[] temp = reader.ReadNullTerminatedString().ToCharArray();
 
                     // Letters from '`' to 'y' are stored one lower, so adding one maps them back
                     // to 'a' to 'z'.
@@ -68,7 +68,7 @@ namespace PotterWADText
             }
         }
         
-        public static String ReadString2(this BinaryReader br)
+        public static String ReadNullTerminatedString(this BinaryReader br)
         {
             StringBuilder sb = new StringBuilder();
 
